@@ -107,10 +107,95 @@ public class Gy_UserPostTests : IDisposable
         Assert.Empty(Get<TreeView>("tvUser").Nodes);
     }
 
+    [Fact]
+    public void PostModeSelectingAUserTicksItsPosts()
+    {
+        Open("Sample");
+        Select("tvUser", "002");
+        Assert.Equal("02,03", Ticked(Get<TreeView>("tvFunction")));
+        Select("tvUser", "001");
+        Assert.Equal("01", Ticked(Get<TreeView>("tvFunction")));
+    }
 
+    [Fact]
+    public void PostModeSaveStoresTheTickedPostsOfTheUser()
+    {
+        Open("Sample");
+        TreeView posts = Get<TreeView>("tvFunction");
+        Select("tvUser", "005");
+        posts.Nodes[0].Checked = true;
+        Node(posts, "01").Checked = false;
+        Press("SaveButton");
+        Assert.Equal(new[] { "保存成功！" }, messages);
+        Select("tvUser", "001");
+        Assert.Equal("01", Ticked(posts));
+        Select("tvUser", "005");
+        Assert.Equal("02,03,04,05", Ticked(posts));
 
+        string stored = Account();
+        Select("tvUser", null);
+        Node(posts, "01").Checked = true;
+        Press("SaveButton");
+        Assert.Equal("请先选择拥有此岗位的用户！", messages.Last());
+        Assert.Equal(stored, Account());
+    }
 
+    [Fact]
+    public void UserModeSelectingAPostTicksItsUsers()
+    {
+        Open("Sample");
+        Get<RadioButton>("ButUser").PerformClick();
+        TreeView users = Get<TreeView>("tvUser");
+        Assert.True(users.CheckBoxes);
+        Assert.False(Get<TreeView>("tvFunction").CheckBoxes);
+        Select("tvFunction", "03");
+        Assert.Equal("002,003", Ticked(users));
+        Select("tvFunction", "01");
+        Assert.Equal("001", Ticked(users));
+    }
 
+    [Fact]
+    public void UserModeSaveStoresTheTickedUsersOfThePost()
+    {
+        Open("Sample");
+        Get<RadioButton>("ButUser").PerformClick();
+        TreeView users = Get<TreeView>("tvUser");
+        Select("tvFunction", "05");
+        Node(users, "001").Checked = true;
+        Node(users, "003").Checked = true;
+        Press("SaveButton");
+        Assert.Equal(new[] { "保存成功！" }, messages);
+        Select("tvFunction", "01");
+        Assert.Equal("001", Ticked(users));
+        Select("tvFunction", "05");
+        Assert.Equal("001,003", Ticked(users));
+
+        string stored = Account();
+        Select("tvFunction", null);
+        Node(users, "002").Checked = true;
+        Press("SaveButton");
+        Assert.Equal("请先选择拥有此用户的岗位！", messages.Last());
+        Assert.Equal(stored, Account());
+    }
+
+    [Fact]
+    public void FilterKeepsUsersMatchingCodeOrInitials()
+    {
+        Open("Sample");
+        TreeView users = Get<TreeView>("tvUser");
+        TextBox filter = Get<TextBox>("txtUser");
+        filter.Text = "z";
+        Assert.Equal("(001)张三,(004)赵六,(005)周小明", Texts(users));
+        filter.Text = "zs";
+        Assert.Equal("(001)张三", Texts(users));
+        Assert.Equal("001", users.SelectedNode.Tag);
+        Assert.Equal("01", Ticked(Get<TreeView>("tvFunction")));
+        filter.Text = "002";
+        Assert.Equal("(002)李四", Texts(users));
+        Assert.Equal("02,03", Ticked(Get<TreeView>("tvFunction")));
+        filter.Text = "qq";
+        Assert.Equal("(002)李四", Texts(users));
+    }
 
     [Fact]
     public void InitialsOfNames()
@@ -120,4 +205,11 @@ public class Gy_UserPostTests : IDisposable
         Assert.Equal("Li2L", CommonFunction.GetFirstLetter("Li 2-李"));
     }
 
+    [Fact]
+    public void ExitClosesTheWindow()
+    {
+        Open("Sample");
+        Press("ExitButton");
+        Assert.True(form.IsDisposed);
+    }
 }
