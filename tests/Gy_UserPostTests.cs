@@ -122,15 +122,16 @@ public class Gy_UserPostTests : IDisposable
     {
         Open("Sample");
         TreeView posts = Get<TreeView>("tvFunction");
-        Select("tvUser", "005");
+        Select("tvUser", "002");
         posts.Nodes[0].Checked = true;
         Node(posts, "01").Checked = false;
+        Node(posts, "02").Checked = false;
         Press("SaveButton");
         Assert.Equal(new[] { "保存成功！" }, messages);
         Select("tvUser", "001");
         Assert.Equal("01", Ticked(posts));
-        Select("tvUser", "005");
-        Assert.Equal("02,03,04,05", Ticked(posts));
+        Select("tvUser", "002");
+        Assert.Equal("03,04,05", Ticked(posts));
 
         string stored = Account();
         Select("tvUser", null);
@@ -160,14 +161,14 @@ public class Gy_UserPostTests : IDisposable
         Open("Sample");
         Get<RadioButton>("ButUser").PerformClick();
         TreeView users = Get<TreeView>("tvUser");
-        Select("tvFunction", "05");
+        Select("tvFunction", "03");
         Node(users, "001").Checked = true;
-        Node(users, "003").Checked = true;
+        Node(users, "002").Checked = false;
         Press("SaveButton");
         Assert.Equal(new[] { "保存成功！" }, messages);
         Select("tvFunction", "01");
         Assert.Equal("001", Ticked(users));
-        Select("tvFunction", "05");
+        Select("tvFunction", "03");
         Assert.Equal("001,003", Ticked(users));
 
         string stored = Account();
@@ -200,8 +201,8 @@ public class Gy_UserPostTests : IDisposable
     [Fact]
     public void InitialsOfNames()
     {
-        Assert.Equal("ZXM", CommonFunction.GetFirstLetter("周小明"));
-        Assert.Equal("AZ", CommonFunction.GetFirstLetter("啊座"));
+        // 澳 and 芭 stand on either side of the first boundary of the table, 座 at its end.
+        Assert.Equal("ABZ", CommonFunction.GetFirstLetter("澳芭座"));
         Assert.Equal("Li2L", CommonFunction.GetFirstLetter("Li 2-李"));
     }
 
