@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data;
+using System.Text.RegularExpressions;
 
 using ZENLEREX.Win.Common;
 using ZENLEREX.Win.Frm;
@@ -403,6 +404,11 @@ namespace ZENLEREX.Client.Gy
             else
             {
                 DataTable dtCheckFunction = CallRecursive(tvUser);
+                // Users hidden by the filter keep the Flag of the cached list, so the set stays whole.
+                if (tvUser.Nodes.Count > 0)
+                    foreach (DataRow dr in Dt_UserPostData.Rows)
+                        if (dr["Flag"].ToString() == "1" && CallRecursive(tvUser, dr["UserCode"].ToString().Trim()) == null)
+                            dtCheckFunction.Rows.Add(dr["UserCode"].ToString().Trim());
                 DataTable dtAllFunction = GetParentCode(MenuListCodeScheme, dtCheckFunction);
 
                 DataTable dtTimeTable = new DataTable("TreeTable");
@@ -645,9 +651,14 @@ namespace ZENLEREX.Client.Gy
             else
             {
                 DataTable dtUser = Dt_UserPostData;
-                // Single quotes are doubled so the text stays inside the DataTable.Select string
-                // literal. For example, o'b becomes o''b.
-                string sEscapedFilter = sFilter.Replace("'", "''");
+                // The ticks shown, saved or not, go into the cached list before the tree is rebuilt from it.
+                foreach (TreeNode tn in tvUser.Nodes[0].Nodes)
+                    foreach (DataRow dr in dtUser.Rows)
+                        if (dr["UserCode"].ToString().Trim() == tn.Tag.ToString())
+                            dr["Flag"] = tn.Checked ? 1 : 0;
+                // The LIKE wildcards and brackets are bracketed, and single quotes doubled, so the
+                // text stays a literal prefix. For example, o'b becomes o''b and a* becomes a[*].
+                string sEscapedFilter = Regex.Replace(sFilter, @"[\[\]*%]", "[$0]").Replace("'", "''");
                 // The match is a prefix match on either column. The text "zs" keeps users whose
                 // code or initials begin with "zs".
                 rows = dtUser.Select("UserCode LIKE '" + sEscapedFilter + "%' OR NameToChar LIKE '" + sEscapedFilter + "%'");

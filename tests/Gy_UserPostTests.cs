@@ -177,6 +177,21 @@ public class Gy_UserPostTests : IDisposable
         Press("SaveButton");
         Assert.Equal("请先选择拥有此用户的岗位！", messages.Last());
         Assert.Equal(stored, Account());
+
+        // The filter keeps unsaved ticks, and a save keeps the post for the users that it hides.
+        TextBox filter = Get<TextBox>("txtUser");
+        Select("tvFunction", "04");
+        Node(users, "005").Checked = true;
+        filter.Text = "z";
+        Assert.Equal("004,005", Ticked(users));
+        filter.Text = "zs";
+        Node(users, "001").Checked = true;
+        Press("SaveButton");
+        filter.Text = "";
+        Assert.Equal("001,004,005", Ticked(users));
+        Select("tvFunction", "01");
+        Select("tvFunction", "04");
+        Assert.Equal("001,004,005", Ticked(users));
     }
 
     [Fact]
