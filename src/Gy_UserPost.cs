@@ -374,65 +374,65 @@ namespace ZENLEREX.Client.Gy
             if (ButPost.Checked)
             {
                 // Only ticked leaf nodes are collected. A ticked parent adds no row of its own.
-                DataTable dtCheckFunction = CallRecursive(tvFunction);
-                DataTable dtAllFunction = GetParentCode(MenuListCodeScheme, dtCheckFunction);
+                DataTable dtCheckPost = CallRecursive(tvFunction);
+                DataTable dtAllPost = GetParentCode(MenuListCodeScheme, dtCheckPost);
 
-                DataTable dtTimeTable = new DataTable("TreeTable");
-                dtTimeTable.Columns.Add("UserCode");
-                dtTimeTable.Columns.Add("PostCode");
+                DataTable dtTreeTable = new DataTable("TreeTable");
+                dtTreeTable.Columns.Add("UserCode");
+                dtTreeTable.Columns.Add("PostCode");
 
-                string sPostCode = "";
+                string sUserCode = "";
                 // When the tree has nodes, a node must be selected or SelectedNode.Tag throws.
                 if (tvUser.Nodes.Count > 0)
-                    sPostCode = tvUser.SelectedNode.Tag.ToString();
+                    sUserCode = tvUser.SelectedNode.Tag.ToString();
 
                 DataRow Drow = null;
 
-                for (int i = 0; i < dtAllFunction.Rows.Count; i++)
+                for (int i = 0; i < dtAllPost.Rows.Count; i++)
                 {
-                    Drow = dtTimeTable.NewRow();
+                    Drow = dtTreeTable.NewRow();
 
-                    Drow["UserCode"] = sPostCode;
-                    string sFunctionCode = dtAllFunction.Rows[i]["Value"].ToString();
-                    Drow["PostCode"] = sFunctionCode;
+                    Drow["UserCode"] = sUserCode;
+                    string sPostCode = dtAllPost.Rows[i]["Value"].ToString();
+                    Drow["PostCode"] = sPostCode;
 
-                    dtTimeTable.Rows.Add(Drow);
+                    dtTreeTable.Rows.Add(Drow);
                 }
 
-                return dtTimeTable;
+                return dtTreeTable;
             }
             else
             {
-                DataTable dtCheckFunction = CallRecursive(tvUser);
+                DataTable dtCheckUser = CallRecursive(tvUser);
                 // Users hidden by the filter keep the Flag of the cached list, so the set stays whole.
                 if (tvUser.Nodes.Count > 0)
                     foreach (DataRow dr in Dt_UserPostData.Rows)
                         if (dr["Flag"].ToString() == "1" && CallRecursive(tvUser, dr["UserCode"].ToString().Trim()) == null)
-                            dtCheckFunction.Rows.Add(dr["UserCode"].ToString().Trim());
-                DataTable dtAllFunction = GetParentCode(MenuListCodeScheme, dtCheckFunction);
+                            dtCheckUser.Rows.Add(dr["UserCode"].ToString().Trim());
+                DataTable dtAllUser = GetParentCode(MenuListCodeScheme, dtCheckUser);
 
-                DataTable dtTimeTable = new DataTable("TreeTable");
-                dtTimeTable.Columns.Add("UserCode");
-                dtTimeTable.Columns.Add("PostCode");
+                DataTable dtTreeTable = new DataTable("TreeTable");
+                dtTreeTable.Columns.Add("UserCode");
+                dtTreeTable.Columns.Add("PostCode");
 
-                string sUserCode = "";
+                string sPostCode = "";
                 if (tvFunction.Nodes.Count > 0)
-                    sUserCode = tvFunction.SelectedNode.Tag.ToString();
+                    sPostCode = tvFunction.SelectedNode.Tag.ToString();
 
                 DataRow Drow = null;
 
-                for (int i = 0; i < dtAllFunction.Rows.Count; i++)
+                for (int i = 0; i < dtAllUser.Rows.Count; i++)
                 {
-                    Drow = dtTimeTable.NewRow();
+                    Drow = dtTreeTable.NewRow();
 
-                    Drow["PostCode"] = sUserCode;
-                    string sFunctionCode = dtAllFunction.Rows[i]["Value"].ToString();
-                    Drow["UserCode"] = sFunctionCode;
+                    Drow["PostCode"] = sPostCode;
+                    string sUserCode = dtAllUser.Rows[i]["Value"].ToString();
+                    Drow["UserCode"] = sUserCode;
 
-                    dtTimeTable.Rows.Add(Drow);
+                    dtTreeTable.Rows.Add(Drow);
                 }
 
-                return dtTimeTable;
+                return dtTreeTable;
             }
         }
         /// <summary>
@@ -762,10 +762,8 @@ namespace ZENLEREX.Client.Gy
             }
             else
             {
-                // The code is read from UserCode and the name from UserName, whatever the variable
-                // names say.
-                string sNameKey = "UserCode";
-                string sCodeKey = "UserName";
+                string sNameKey = "UserName";
+                string sCodeKey = "UserCode";
                 tvTree.BeginUpdate();
                 tvTree.Nodes.Clear();
                 TreeNode node = new TreeNode("系统用户");
@@ -776,8 +774,8 @@ namespace ZENLEREX.Client.Gy
                 for (int i = 0; i < dtCodeHelp.Rows.Count; i++)
                 {
                     DataRow tDrow = dtCodeHelp.Rows[i];
-                    string sName = tDrow[sCodeKey].ToString().Trim();
-                    string sCode = tDrow[sNameKey].ToString().Trim();
+                    string sName = tDrow[sNameKey].ToString().Trim();
+                    string sCode = tDrow[sCodeKey].ToString().Trim();
                     int Flag = Int32.Parse(tDrow["Flag"].ToString());
                     TreeNode tNode = new TreeNode("(" + sCode + ")" + sName);
                     tNode.Tag = sCode;
