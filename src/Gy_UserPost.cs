@@ -549,8 +549,7 @@ namespace ZENLEREX.Client.Gy
             if (StaticVariable.sZENLEREXWebService.Execute(dsUpLoad, ref dsDownLoad))
             {
                 StaticFunctionTable = dsDownLoad.Tables["BaseSetDataTable"].Copy();
-                DataTable dtFunctionName = new DataTable();
-                dtFunctionName = dsDownLoad.Tables["BaseSetDataTable"].Copy();
+                DataTable dtFunctionName = dsDownLoad.Tables["BaseSetDataTable"].Copy();
 
                 // On the first call the post tree is built from these rows. On later calls only
                 // the ticks of existing nodes are updated, so posts absent from the tree are not
@@ -618,8 +617,7 @@ namespace ZENLEREX.Client.Gy
             {
                 if (StaticVariable.sZENLEREXWebService.Execute(dsUpLoad, ref dsDownLoad))
                 {
-                    DataTable dtFunctionName = new DataTable();
-                    dtFunctionName = dsDownLoad.Tables["BaseSetDataTable"];
+                    DataTable dtFunctionName = dsDownLoad.Tables["BaseSetDataTable"];
 
                     // As in QueryOperation, the tree is built only once. Later results only set
                     // ticks on users already shown.
@@ -663,7 +661,6 @@ namespace ZENLEREX.Client.Gy
                 // code or initials begin with "zs".
                 rows = dtUser.Select("UserCode LIKE '" + sEscapedFilter + "%' OR NameToChar LIKE '" + sEscapedFilter + "%'");
                 DataTable dtCopyTable;
-                DataSet dsCopyDownLoad ;
                 // With no match the tree keeps its previous contents rather than being emptied.
                 if (rows.Length > 0)
                 {
@@ -672,8 +669,6 @@ namespace ZENLEREX.Client.Gy
                     {
                         dtCopyTable.Rows.Add(row.ItemArray);
                     }
-                    dsCopyDownLoad = new DataSet();
-                    dsCopyDownLoad.Tables.Add(dtCopyTable);
                     AddUserTreeNode(dtCopyTable, tv);
                 }
 
@@ -943,7 +938,7 @@ namespace ZENLEREX.Client.Gy
 
         private TreeNode UserTreeGetRecursive(TreeNode treeNode, DataTable dt)
         {
-            if ((treeNode.Tag != null))
+            if (treeNode.Tag != null)
             {
                 string sTag = treeNode.Tag.ToString().Trim();
                 // Only the first matching row's Flag is used. Nodes with no row keep their current
@@ -952,7 +947,7 @@ namespace ZENLEREX.Client.Gy
                 if ((rows != null) && (rows.Length > 0))
                 {
                     int flag = Convert.ToInt32(rows[0]["Flag"].ToString());
-                    treeNode.Checked = (flag == 1) ? true : false;
+                    treeNode.Checked = flag == 1;
                 }
             }
             // The per-node call always returns null, so every node in the tree is visited and
@@ -968,15 +963,6 @@ namespace ZENLEREX.Client.Gy
 
         private TreeNode UserTreeCallRecursive(TreeView treeView,DataTable dt)
         {
-            int flag = 1;
-            for (int i = 0; i < dt.Rows.Count; i++)
-            {
-                if (dt.Rows[i]["Flag"].ToString() == "0")
-                {
-                    flag = 0;
-                    break;
-                }
-            }
             // The method always returns null. Callers use it only for its effect on the ticks.
             TreeNodeCollection nodes = treeView.Nodes;
             foreach (TreeNode n in nodes)
@@ -990,7 +976,7 @@ namespace ZENLEREX.Client.Gy
 
         private TreeNode PostTreeGetRecursive(TreeNode treeNode, DataTable dt)
         {
-            if ((treeNode.Tag != null))
+            if (treeNode.Tag != null)
             {
                 string sTag = treeNode.Tag.ToString().Trim();
                 // The root's Tag "0" is also looked up, so a post with code "0" would set the
@@ -999,7 +985,7 @@ namespace ZENLEREX.Client.Gy
                 if ((rows != null) && (rows.Length > 0))
                 {
                     int flag = Convert.ToInt32(rows[0]["Flag"].ToString());
-                    treeNode.Checked = (flag == 1) ? true : false;
+                    treeNode.Checked = flag == 1;
                 }
             }
             foreach (TreeNode tn in treeNode.Nodes)
@@ -1013,15 +999,6 @@ namespace ZENLEREX.Client.Gy
 
         private TreeNode PostTreeCallRecursive(TreeView treeView, DataTable dt)
         {
-            int flag = 1;
-            for (int i = 0; i < dt.Rows.Count; i++)
-            {
-                if (dt.Rows[i]["Flag"].ToString() == "0")
-                {
-                    flag = 0;
-                    break;
-                }
-            }
             TreeNodeCollection nodes = treeView.Nodes;
             foreach (TreeNode n in nodes)
             {
