@@ -375,7 +375,7 @@ namespace ZENLEREX.Client.Gy
             {
                 // Only ticked leaf nodes are collected. A ticked parent adds no row of its own.
                 DataTable dtCheckPost = CallRecursive(tvFunction);
-                DataTable dtAllPost = GetParentCode(MenuListCodeScheme, dtCheckPost);
+                DataTable dtAllPost = GetDistinctCode(MenuListCodeScheme, dtCheckPost);
 
                 DataTable dtTreeTable = new DataTable("TreeTable");
                 dtTreeTable.Columns.Add("UserCode");
@@ -409,7 +409,7 @@ namespace ZENLEREX.Client.Gy
                     foreach (DataRow dr in Dt_UserPostData.Rows)
                         if (dr["Flag"].ToString() == "1" && CallRecursive(tvUser, dr["UserCode"].ToString().Trim()) == null)
                             dtCheckUser.Rows.Add(dr["UserCode"].ToString().Trim());
-                DataTable dtAllUser = GetParentCode(MenuListCodeScheme, dtCheckUser);
+                DataTable dtAllUser = GetDistinctCode(MenuListCodeScheme, dtCheckUser);
 
                 DataTable dtTreeTable = new DataTable("TreeTable");
                 dtTreeTable.Columns.Add("UserCode");
@@ -549,17 +549,17 @@ namespace ZENLEREX.Client.Gy
             if (StaticVariable.sZENLEREXWebService.Execute(dsUpLoad, ref dsDownLoad))
             {
                 StaticFunctionTable = dsDownLoad.Tables["BaseSetDataTable"].Copy();
-                DataTable dtFunctionName = dsDownLoad.Tables["BaseSetDataTable"].Copy();
+                DataTable dtPostData = dsDownLoad.Tables["BaseSetDataTable"].Copy();
 
                 // On the first call the post tree is built from these rows. On later calls only
                 // the ticks of existing nodes are updated, so posts absent from the tree are not
                 // added.
                 if (SelectPost == 0)
-                    AddTreeNode(dtFunctionName, tv);
+                    AddTreeNode(dtPostData, tv);
                 else
                 {
                     tvFunction.BeginUpdate();
-                    PostTreeCallRecursive(tvFunction, dtFunctionName);
+                    PostTreeCallRecursive(tvFunction, dtPostData);
                     tvFunction.EndUpdate();
                 }
 
@@ -582,11 +582,11 @@ namespace ZENLEREX.Client.Gy
         {
             // The service returns the user list. In user mode, each row's Flag says whether that
             // user holds the post in PostCode.
-            string sPostOrUser = "";
+            string sUserOrPost = "";
             if (ButPost.Checked)
-                sPostOrUser = "1";
+                sUserOrPost = "1";
             else
-                sPostOrUser = "0";
+                sUserOrPost = "0";
 			AccessDataSet datasetManage = new AccessDataSet();
 
             DataSet dsUpLoad = datasetManage.CreatInDataSet("Gy_UserPost_AllProject");
@@ -596,7 +596,7 @@ namespace ZENLEREX.Client.Gy
             dtOperationData.Columns.Add("UserOrPost");
             DataRow rowData = dtOperationData.NewRow();
             rowData["DataBasesName"] = DataBasesName;
-            rowData["UserOrPost"] = sPostOrUser;
+            rowData["UserOrPost"] = sUserOrPost;
 
             // In user mode a post must be selected, because SelectedNode.Tag is read here.
             if (ButUser.Checked)
@@ -617,22 +617,22 @@ namespace ZENLEREX.Client.Gy
             {
                 if (StaticVariable.sZENLEREXWebService.Execute(dsUpLoad, ref dsDownLoad))
                 {
-                    DataTable dtFunctionName = dsDownLoad.Tables["BaseSetDataTable"];
+                    DataTable dtUserData = dsDownLoad.Tables["BaseSetDataTable"];
 
                     // As in QueryOperation, the tree is built only once. Later results only set
                     // ticks on users already shown.
                     if (SelectUser == 0)
-                        AddUserTreeNode(dtFunctionName, tv);
+                        AddUserTreeNode(dtUserData, tv);
                     else
                     {
                         tvUser.BeginUpdate();
-                        UserTreeCallRecursive(tvUser, dtFunctionName);
+                        UserTreeCallRecursive(tvUser, dtUserData);
                         tvUser.EndUpdate();
                     }
                     // The cached copy gains NameToChar, the initials of UserName from
                     // CommonFunction.GetFirstLetter. The filter matches either this column or the
                     // user code.
-                    Dt_UserPostData = dtFunctionName.Copy();
+                    Dt_UserPostData = dtUserData.Copy();
                     Dt_UserPostData.Columns.Add("NameToChar");
                     for (int i = 0; i < Dt_UserPostData.Rows.Count; i++)
                         Dt_UserPostData.Rows[i]["NameToChar"] = CommonFunction.GetFirstLetter(Dt_UserPostData.Rows[i]["UserName"].ToString().Trim());
@@ -910,7 +910,7 @@ namespace ZENLEREX.Client.Gy
         /// <summary>
         /// 去除重复的节点编码
         /// </summary>
-        private DataTable GetParentCode(string CodeRule, DataTable dtFunction)
+        private DataTable GetDistinctCode(string CodeRule, DataTable dtCheck)
         {
             // The rows keep the order of their first appearance, and later duplicates of a NodeTag
             // are dropped.
@@ -920,7 +920,7 @@ namespace ZENLEREX.Client.Gy
 
             string sValue = "";
 
-            foreach (DataRow dr in dtFunction.Rows)
+            foreach (DataRow dr in dtCheck.Rows)
             {
                 sValue = dr["NodeTag"].ToString();
 
